@@ -1,0 +1,10 @@
+namespace zendavex.ViewModels
+{
+    public enum ServerResponse
+    {
+        InvalidCredentials,
+        Success,
+        UnknownError,
+        DBError
+    }
+}
