@@ -90,6 +90,7 @@ namespace zendavex.DataAccess
                     db.CreateTable<FacilityEnrollment>();
                     db.CreateTable<Role>();
                     db.CreateTable<UserRole>();
+                    db.CreateTable<HealthFacility>();
                 }
 
                 SeedDB();
@@ -1418,6 +1419,19 @@ namespace zendavex.DataAccess
             {
                 Android.Util.Log.Error("GetScreening", e.Message);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Count the screenings and enrolments uploaded, refused and ready for upload
+        /// </summary>
+        public UploadStatistics GetUploadStatistics()
+        {
+            string sql = @"SELECT (SELECT COUNT(*) FROM Encounter WHERE IsComplete = 2) + (SELECT COUNT(*) FROM FacilityEnrollment WHERE UploadStatus = 1) CompletedUpload, (SELECT COUNT(*) FROM Encounter WHERE IsComplete = 3) + (SELECT COUNT(*) FROM FacilityEnrollment WHERE UploadStatus = 2) FailedUpload, (SELECT COUNT(*) FROM Encounter WHERE IsComplete = 1) + (SELECT COUNT(*) FROM FacilityEnrollment WHERE UploadStatus = 0) ReadyToUpload";
+
+            using (var db = new SQLiteConnection(dbPath))
+            {
+                return db.Query<UploadStatistics>(sql).First();
             }
         }
 

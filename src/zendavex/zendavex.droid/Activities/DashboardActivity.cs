@@ -187,6 +187,7 @@ namespace zendavex.droid.Activities
             if (InternetAvailable())
             {
                 Toast.MakeText(this, "Refreshing", ToastLength.Long).Show();
+                new Thread(RunBackgroundTasks).Start();
             }
             else
             {
