@@ -218,7 +218,7 @@ namespace Device
             };
             if (name != null || (state != null && state != "\"\""))
             {
-                screen.AppendLine(indent + (name ?? "") + " [" + view.GetType().Name + "]" + (state != null ? " " + state : "") + (view.Enabled ? "" : " (disabled)"));
+                screen.AppendLine(indent + (name != null ? name + " [" + view.GetType().Name + "]" + (state != null ? " " : "") : "") + state + (view.Enabled ? "" : " (disabled)"));
             }
             if (view is ListView list && list.Adapter != null)
             {
