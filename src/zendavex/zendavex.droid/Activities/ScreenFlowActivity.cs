@@ -200,7 +200,7 @@ namespace zendavex.droid.Activities
             var person = _dbHelper.SaveNewPerson(new Person { FirstName = mFirstName.Text.Trim(), LastName = mLastName.Text.Trim(), YoB = yob, Sex = mSex.SelectedItem.ToString() });
             _personId = person.Id;
             _encounterId = _dbHelper.SaveNewEncounter(_personId, _userId, _locationId);
-            _dbHelper.SaveNewLocators(new PersonLocator { PersonId = _personId, PhoneNumber = mPhoneNumber.Text.Trim(), NationalId = nationalId, OpdNumber = mOpdNumber.Text.Trim() });
+            _dbHelper.SaveNewLocators(new PersonLocator { PersonId = _personId, PhoneNumber = mPhoneNumber.Text.Trim() == string.Empty ? null : mPhoneNumber.Text.Trim(), NationalId = nationalId, OpdNumber = mOpdNumber.Text.Trim() });
             if (IsFemale())
                 _dbHelper.SavePregnancyStatus(new PersonPregnancyStatus { PersonId = _personId, PregnancyStatus = mPregnant.Checked ? "YES" : "NO" });
             return true;
