@@ -29,6 +29,9 @@ namespace Device
         /// <summary>How long a command waits for its view to be on screen.</summary>
         public int WaitMs { get; set; } = 15000;
 
+        /// <summary>How long the UI must be idle to count as settled.</summary>
+        public int QuietMs { get; set; } = 400;
+
         /// <summary>Starts the app; the device's position is the DEVICE_POSITION setting (latitude,longitude).</summary>
         public void Start()
         {
@@ -38,14 +41,14 @@ namespace Device
             Host.Longitude = double.Parse(position[1], CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Runs one command line, lets the UI settle and prints the screen.</summary>
-        public void Run(string line)
+        /// <summary>Runs one command line, lets the UI settle and prints the screen, which it returns.</summary>
+        public string Run(string line)
         {
             var error = Execute(line.Trim());
-            if (error != null)
-                _out.WriteLine("device: " + error);
-            Host.Settle();
-            _out.Write(Screen());
+            Host.Settle(QuietMs);
+            var screen = (error != null ? "device: " + error + Environment.NewLine : "") + Screen();
+            _out.Write(screen);
+            return screen;
         }
 
         string Execute(string line)

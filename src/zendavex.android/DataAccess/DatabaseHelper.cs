@@ -785,10 +785,10 @@ namespace zendavex.DataAccess
             {
                 using (var db = new SQLiteConnection(dbPath))
                 {
-                    var update = db.CreateCommand(sqlUpdate, hoursLastMeal, mmol, personId, encounterId);
+                    var update = db.CreateCommand(sqlUpdate, hoursLastMeal, (double)(decimal)mmol, personId, encounterId);
                     if (update.ExecuteNonQuery() == 0)
                     {
-                        var insert = db.CreateCommand(sqlInsert, personId, encounterId, hoursLastMeal, mmol);
+                        var insert = db.CreateCommand(sqlInsert, personId, encounterId, hoursLastMeal, (double)(decimal)mmol);
                         if (insert.ExecuteNonQuery() != 0)
                         {
                             return true;
