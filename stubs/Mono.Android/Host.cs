@@ -89,15 +89,17 @@ namespace Android.Runtime
         public static void Stop()
         {
             _queue?.CompleteAdding();
-            _queue = null;
         }
 
         public static bool OnUiThread => Thread.CurrentThread == _ui;
 
         public static void Post(Action action)
         {
+            var queue = _queue;
+            if (queue.IsAddingCompleted)
+                return;
             Interlocked.Increment(ref _posted);
-            _queue.Add(action);
+            queue.Add(action);
         }
 
         /// <summary>Runs the function on the UI thread and waits for its result.</summary>

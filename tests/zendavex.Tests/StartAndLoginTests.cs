@@ -14,7 +14,7 @@ namespace zendavex.Tests
         public void StartAsksForLocationCreatesTheDatabaseAndOpensLogin()
         {
             using var app = new AppSession();
-            Assert.Contains("permission request: android.permission.ACCESS_FINE_LOCATION", app.Run("tap nothing"));
+            app.WaitFor("permission request: android.permission.ACCESS_FINE_LOCATION");
             Assert.Contains("device: no view 'nothing' on screen", app.Run("tap nothing"));
             Assert.Contains("snackbar: \"Location access is required", app.Run("deny"));
             Assert.Contains("permission request:", app.Run("action"));
