@@ -108,8 +108,10 @@ namespace Device
                         snackbar.Action(snackbar.View);
                     });
                 case "network":
+                    if (argument != "on" && argument != "off")
+                        return "usage: network on|off";
                     Host.NetworkConnected = argument == "on";
-                    return argument == "on" || argument == "off" ? null : "usage: network on|off";
+                    return null;
                 case "rotate":
                     return When(() => Host.Current != null, "no activity", Host.Rotate);
                 case "back":
