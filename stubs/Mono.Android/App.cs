@@ -13,7 +13,6 @@ namespace Android.App
     public class ActivityAttribute : Attribute
     {
         public bool MainLauncher { get; set; }
-        public string Label { get; set; }
     }
 
     /// <summary>Stand-in for Android.App.Activity, created and driven by the Host.</summary>

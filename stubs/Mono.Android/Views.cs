@@ -23,10 +23,8 @@ namespace Android.Views
 
         public View(Context context)
         {
-            Context = context;
         }
 
-        public Context Context { get; }
         public int Id { get; set; } = -1;
         public bool Enabled { get; set; } = true;
 
