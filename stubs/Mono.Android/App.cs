@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Android's Android.App, Android.Support.V7.App, Android.Support.V4.App,
 // Android.Support.V4.Content and Snackbar: activities and their life cycle, dialogs and permissions.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -47,12 +48,48 @@ namespace Android.App
         {
         }
 
+        /// <summary>Keeps, by view id, the text of each EditText, the check of each CheckBox and the selection of each Spinner.</summary>
         protected virtual void OnSaveInstanceState(Bundle outState)
         {
+            foreach (var view in ViewsWithId(ContentView))
+            {
+                if (view is EditText text)
+                    outState.PutString(ViewKey(view), text.Text);
+                else if (view is CheckBox box)
+                    outState.PutBoolean(ViewKey(view), box.Checked);
+                else if (view is Spinner spinner)
+                    outState.PutInt(ViewKey(view), spinner.SelectedItemPosition);
+            }
         }
 
+        /// <summary>Puts back what OnSaveInstanceState kept; a restored Spinner selection raises ItemSelected.</summary>
         protected virtual void OnRestoreInstanceState(Bundle savedInstanceState)
         {
+            foreach (var view in ViewsWithId(ContentView))
+            {
+                if (!savedInstanceState.ContainsKey(ViewKey(view)))
+                    continue;
+                if (view is EditText text)
+                    text.Text = savedInstanceState.GetString(ViewKey(view));
+                else if (view is CheckBox box)
+                    box.Checked = savedInstanceState.GetBoolean(ViewKey(view));
+                else if (view is Spinner spinner)
+                    spinner.SetSelection(savedInstanceState.GetInt(ViewKey(view)));
+            }
+        }
+
+        static string ViewKey(View view) => "android:view:" + view.Id;
+
+        static IEnumerable<View> ViewsWithId(View view)
+        {
+            if (view == null)
+                yield break;
+            if (view.Id != -1)
+                yield return view;
+            if (view is ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    foreach (var child in ViewsWithId(group.GetChildAt(i)))
+                        yield return child;
         }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
