@@ -22,9 +22,9 @@ namespace zendavex.Tests
             app.WaitFor("toast: \"Please connect to the Internet then try again\"");
 
             app.Run("network on", "tap mUpload");
-            var dashboard = app.WaitFor("mUploadDetailComplete [TextView] \"1\"");
+            var dashboard = app.WaitFor("mSummaryFemaleHTN [TextView] \"1\"");
+            Assert.Contains("mUploadDetailComplete [TextView] \"1\"", dashboard);
             Assert.Contains("mUploadDetailReady [TextView] \"0\"", dashboard);
-            Assert.Contains("mSummaryFemaleHTN [TextView] \"1\"", dashboard);
             Assert.Contains("mSummaryMaleScreenedHTN [TextView] \"0\"", dashboard);
             var served = new ApiClient("nurse", "enrol123").GetReferrals(15101);
             Assert.Equal(("Jane", "V-001", DateTime.Now.ToString("yyyy-MM-dd")), (served[0].FirstName, served[0].VoucherNumber, served[0].ReferredOn));
