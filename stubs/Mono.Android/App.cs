@@ -67,8 +67,6 @@ namespace Android.App
         {
             foreach (var view in ViewsWithId(ContentView))
             {
-                if (!savedInstanceState.ContainsKey(ViewKey(view)))
-                    continue;
                 if (view is EditText text)
                     text.Text = savedInstanceState.GetString(ViewKey(view));
                 else if (view is CheckBox box)

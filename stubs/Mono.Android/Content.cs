@@ -99,8 +99,6 @@ namespace Android.OS
         public int GetInt(string key) => _values.TryGetValue(key, out var v) && v is int i ? i : 0;
 
         public bool GetBoolean(string key) => _values.TryGetValue(key, out var v) && v is bool b && b;
-
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
     }
 }
 
