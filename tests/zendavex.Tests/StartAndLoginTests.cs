@@ -20,6 +20,7 @@ namespace zendavex.Tests
             Assert.Contains("permission request:", app.Run("action"));
             app.Run("allow");
             var login = app.WaitFor("=== LoginActivity");
+            Assert.Contains("=== (app closed)", app.Run("back"));
             Assert.Contains("\"700101 - Kapsoya Community Unit\" of 700101 - Kapsoya Community Unit | 15101 - Kapsoya Health Centre", login);
 
             using var db = app.Db();
@@ -32,7 +33,14 @@ namespace zendavex.Tests
         [Fact]
         public void StartWithTheApiDownKeepsStoredLocationsOrSaysItCannotInitialize()
         {
-            using var app = new AppSession(startServer: false);
+            using var app = new AppSession(startServer: false, startApp: false);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(app.DataDir, "zendavex.db"), "not a database");
+            app.Device.Start();
+            app.Run("allow");
+            app.WaitFor("Something went wrong! Cannot Initialize. Please try again later.");
+
+            System.IO.File.Delete(System.IO.Path.Combine(app.DataDir, "zendavex.db"));
+            app.Device.Start();
             app.Run("allow");
             app.WaitFor("Something went wrong! Cannot Initialize. Please try again later.");
 

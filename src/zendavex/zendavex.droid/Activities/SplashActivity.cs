@@ -102,8 +102,13 @@ namespace zendavex.droid.Activities
                     {
                         var loginIntent = new Android.Content.Intent(this, typeof(LoginActivity));
                         RunOnUiThread(() => StartActivity(loginIntent));
+                        RunOnUiThread(Finish);
                     }
+                    else
+                        throw new InvalidOperationException("No login locations available");
                 }
+                else
+                    throw new InvalidOperationException("The database could not be created");
             }
             catch (Exception e)
             {
