@@ -77,6 +77,7 @@ namespace zendavex.Tests
         {
             using var app = new AppSession();
             app.Login("nurse", "enrol123", 1);
+            Assert.True(new DatabaseHelper().RecentOnlineLogin("nurse"));
             app.Run("back", "network off", "type user_name chv", "type password screen123", "tap login");
             app.WaitFor("toast: \"Please connect to the Internet for your first login\"");
             app.Run("type user_name nurse", "type password wrong", "tap login");
@@ -86,6 +87,8 @@ namespace zendavex.Tests
             Assert.Contains("\" John\"", app.WaitFor("=== DashboardActivity"));
             using var db = app.Db();
             Assert.Equal(new[] { 1, 0 }, db.QueryScalars<int>("SELECT OnlineLogin FROM UserLogin ORDER BY Id"));
+            db.Execute("UPDATE UserLogin SET LoginTime = LoginTime - 31");
+            Assert.False(new DatabaseHelper().RecentOnlineLogin("nurse"));
         }
 
         [Fact]

@@ -997,7 +997,7 @@ namespace zendavex.DataAccess
         public bool RecentOnlineLogin(string userName)
         {
 
-            string sql = @"SELECT UserId, CASE WHEN julianday('now') - LastOnlineLogin > 0 THEN 0 ELSE 1 END AS RecentLogin, ? UserName , '' Password FROM (SELECT UserId, MAX(LoginTime) LastOnlineLogin FROM UserLogin WHERE OnlineLogin = 1 AND UserId = (select Id From User Where UserName = ?)GROUP BY UserId) A";
+            string sql = @"SELECT UserId, CASE WHEN julianday('now') - LastOnlineLogin > 30 THEN 0 ELSE 1 END AS RecentLogin, ? UserName , '' Password FROM (SELECT UserId, MAX(LoginTime) LastOnlineLogin FROM UserLogin WHERE OnlineLogin = 1 AND UserId = (select Id From User Where UserName = ?)GROUP BY UserId) A";
 
             try
             {
