@@ -15,8 +15,8 @@ namespace zendavex.Business
 
         public PersonBPReading SaveBPReading()
         {
-            DatabaseHelper _dbHelper = new DatabaseHelper();
-            return _dbHelper.SaveBPReading(_personBPReading);
+            DatabaseHelper dbHelper = new DatabaseHelper();
+            return dbHelper.SaveBPReading(_personBPReading);
         }
     }
 }

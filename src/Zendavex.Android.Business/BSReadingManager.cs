@@ -22,16 +22,16 @@ namespace zendavex.Business
             if (!noKit && !clientDeclined)
                 return false;
 
-            DatabaseHelper _dbHelper = new DatabaseHelper();
+            DatabaseHelper dbHelper = new DatabaseHelper();
 
-            return _dbHelper.SaveNoBloodSugarTest(_clientId, _encounterId, remarks);
+            return dbHelper.SaveNoBloodSugarTest(_clientId, _encounterId, remarks);
         }
 
         public bool SaveBloodSugarScreening(int hoursLastMeal, float mmol)
         {
             
-            DatabaseHelper _dbHelper = new DatabaseHelper();
-            return _dbHelper.SaveBloodSugarTest(_clientId,_encounterId, hoursLastMeal,mmol);
+            DatabaseHelper dbHelper = new DatabaseHelper();
+            return dbHelper.SaveBloodSugarTest(_clientId,_encounterId, hoursLastMeal,mmol);
         }
 
      

@@ -139,8 +139,8 @@ namespace zendavex.DataAccess
                 string sql = @"UPDATE FacilityEnrollment SET UploadStatus = ? WHERE ClientId = ?";
 
                 using (var db = new SQLiteConnection(dbPath)) {
-                    var clear = db.CreateCommand(sql, statusCode, clientId);
-                    clear.ExecuteNonQuery();
+                    var update = db.CreateCommand(sql, statusCode, clientId);
+                    update.ExecuteNonQuery();
                 }
             } catch (System.Exception e) {
                 Android.Util.Log.Error("mpower UpdateEnrollmentUploadStatus", e.Message);                

@@ -120,7 +120,7 @@ namespace zendavex.droid.Activities
             }
         }
 
-        private void GetPendingReferrals(int mflCode)
+        private void GetPendingReferrals(int locationId)
         {
             //Run on UI
             RunOnUiThread(() => mProgressBar.Visibility = ViewStates.Visible);
@@ -147,9 +147,9 @@ namespace zendavex.droid.Activities
 
         bool InternetAvailable()
         {
-            var _connectivityManager = (Android.Net.ConnectivityManager)GetSystemService(Android.Content.Context.ConnectivityService);
+            var connectivityManager = (Android.Net.ConnectivityManager)GetSystemService(Android.Content.Context.ConnectivityService);
             //Check for Internet Connection
-            var networkInfo = _connectivityManager.ActiveNetworkInfo;
+            var networkInfo = connectivityManager.ActiveNetworkInfo;
             if (networkInfo == null || networkInfo.IsConnected == false)
                 return false;
             else
