@@ -189,7 +189,7 @@ namespace zendavex.DataAccess
         {
             try
             {
-                var sql = String.Format(@"SELECT ClientId, DATE(EnrollmentDate) JulianEnrollmentDate, MFLCode, FileNumber PatientFileNumber, UserName FROM FacilityEnrollment WHERE UploadStatus = 0");
+                var sql = @"SELECT ClientId, DATE(EnrollmentDate) JulianEnrollmentDate, MFLCode, FileNumber PatientFileNumber, UserName FROM FacilityEnrollment WHERE UploadStatus = 0";
                 List<EnrollmentViewModel> enrollments = new List<EnrollmentViewModel>();
                 using (var db = new SQLiteConnection(dbPath))
                 {
@@ -936,8 +936,7 @@ namespace zendavex.DataAccess
         public bool InsertOnlineLogin(string userName, double latitude, double longitude)
         {
 
-            string sql = string.Empty;
-            sql = @"INSERT INTO UserLogin(UserId, LoginTime, OnlineLogin, Latitude, Longitude) VALUES ((Select Id FROM User WHERE UserName = ?), julianday('now'), 1, ?, ?)";
+            string sql = @"INSERT INTO UserLogin(UserId, LoginTime, OnlineLogin, Latitude, Longitude) VALUES ((Select Id FROM User WHERE UserName = ?), julianday('now'), 1, ?, ?)";
 
             try
             {
@@ -966,8 +965,7 @@ namespace zendavex.DataAccess
         public bool InsertLogin(string userName, double latitude, double longitude, int isOnlineLogin, string serviceLocationName)
         {
 
-            string sql = string.Empty;
-            sql = @"INSERT INTO UserLogin(UserId, LoginTime, OnlineLogin, Latitude, Longitude, ServiceLocationId) VALUES ((Select Id FROM User WHERE UserName = ?), julianday('now'), ?, ?, ?, (select Id FROM ServiceLocation WHERE LOWER(ServiceLocationName) = LOWER(?)))";
+            string sql = @"INSERT INTO UserLogin(UserId, LoginTime, OnlineLogin, Latitude, Longitude, ServiceLocationId) VALUES ((Select Id FROM User WHERE UserName = ?), julianday('now'), ?, ?, ?, (select Id FROM ServiceLocation WHERE LOWER(ServiceLocationName) = LOWER(?)))";
 
             try
             {
@@ -1142,7 +1140,7 @@ namespace zendavex.DataAccess
             {
                 using (var db = new SQLiteConnection(dbPath))
                 {
-                    ServiceLocation sl = new List<ServiceLocation>(db.Table<ServiceLocation>().ToList()).Where((h) => h.ServiceLocationName == (hfName)).FirstOrDefault();
+                    ServiceLocation sl = db.Table<ServiceLocation>().ToList().Where((h) => h.ServiceLocationName == (hfName)).FirstOrDefault();
                     if (sl != null)
                     {
                         return sl.MFLCode;
@@ -1170,7 +1168,7 @@ namespace zendavex.DataAccess
             {
                 using (var db = new SQLiteConnection(dbPath))
                 {
-                    ServiceLocation sl = new List<ServiceLocation>(db.Table<ServiceLocation>().ToList()).Where((h) => h.Id == (ServiceLocationId)).FirstOrDefault();
+                    ServiceLocation sl = db.Table<ServiceLocation>().ToList().Where((h) => h.Id == (ServiceLocationId)).FirstOrDefault();
                     if (sl != null)
                     {
                         return sl.MFLCode;
@@ -1237,7 +1235,7 @@ namespace zendavex.DataAccess
             {
                 using (var db = new SQLiteConnection(dbPath))
                 {
-                    string sql = String.Format(@"SELECT a.MFLCode, b.LocationTypeCode as ServiceLocationTypeCode, a.ServiceLocationName FROM ServiceLocation a INNER JOIN ServiceLocationType b ON a.ServiceLocationTypeId = b.Id ");
+                    string sql = @"SELECT a.MFLCode, b.LocationTypeCode as ServiceLocationTypeCode, a.ServiceLocationName FROM ServiceLocation a INNER JOIN ServiceLocationType b ON a.ServiceLocationTypeId = b.Id ";
                     var command = db.CreateCommand(sql);
                     return command.ExecuteQuery<ServiceLocationViewModel>();
                 }
@@ -1389,12 +1387,7 @@ namespace zendavex.DataAccess
 
         public List<ScreeningEncounterViewModel> GetScreeningsReadyForUpload()
         {
-            ScreeningEncounterViewModel screening = new ScreeningEncounterViewModel();
-            ClientDetail client = new ClientDetail();
-            EncounterDetail encounter = new EncounterDetail();
-            List<BPReading> readings = new List<BPReading>();
-            List<Refer> refers = new List<Refer>();
-            List<ReadyForUpload> readyForUpload = new List<ReadyForUpload>();
+            ScreeningEncounterViewModel screening;
             List<ScreeningEncounterViewModel> screenings = new List<ScreeningEncounterViewModel>();
 
             try

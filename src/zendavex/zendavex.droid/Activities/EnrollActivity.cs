@@ -176,8 +176,7 @@ namespace zendavex.droid.Activities
         /// <param name="clientId"></param>
         private void GetReferral(int clientId)
         {
-            var referral = new ReferralViewModel();
-            referral = ReferralManager.GetReferral(clientId);
+            var referral = ReferralManager.GetReferral(clientId);
             //Load the Referral Details onto UI in a Thread-safe manner
             RunOnUiThread(
                 () =>
