@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Android.Runtime;
+using Android.Views;
 using Xunit;
 using zendavex.Business;
 using zendavex.DataAccess;
@@ -21,7 +26,21 @@ namespace zendavex.Tests
             app.Run("network off", "tap mUpload");
             app.WaitFor("toast: \"Please connect to the Internet then try again\"");
 
+            var unanswering = new TcpListener(IPAddress.Loopback, 0);
+            unanswering.Start();
+            Environment.SetEnvironmentVariable("ZENDAVEX_API_URL", "http://127.0.0.1:" + ((IPEndPoint)unanswering.LocalEndpoint).Port + "/");
             app.Run("network on", "tap mUpload");
+            using (unanswering.AcceptSocket())
+            {
+                app.Run("tap mPendingReviewBtn", "back");
+                app.WaitFor("mUploadDetailProgressInfo [TextView] \"\"");
+                Thread.Sleep(1000);
+                Assert.DoesNotContain("mUpload [ImageButton]", app.Device.Screen());
+            }
+            unanswering.Stop();
+            Environment.SetEnvironmentVariable("ZENDAVEX_API_URL", app.Url);
+            app.WaitFor("mUpload [ImageButton]");
+            app.Run("tap mUpload");
             var dashboard = app.WaitFor("mSummaryFemaleHTN [TextView] \"1\"");
             Assert.Contains("mUploadDetailComplete [TextView] \"1\"", dashboard);
             Assert.Contains("mUploadDetailReady [TextView] \"0\"", dashboard);
@@ -55,7 +74,9 @@ namespace zendavex.Tests
             app.WaitFor("toast: \"A Valid Enrollment Date is Required\"");
             app.Run("tap enrollment_date");
             Assert.Contains("is past the picker's latest date", app.Run("pick " + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")));
-            app.Run("pick " + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), "tap enroll");
+            app.Run("pick " + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"));
+            var enrollButton = Host.Call(() => Host.Current.FindViewById<View>(Host.ResourceId("@id/enroll")));
+            Assert.Equal((true, false), Host.Call(() => (enrollButton.PerformClick(), enrollButton.PerformClick())));
             Assert.Contains("file_number_text [TextView] \"FN-001\"", app.WaitFor(DateTime.Now.AddDays(-1).ToLongDateString()));
 
             app.Run("back", "back", "tap mUpload");
@@ -63,6 +84,9 @@ namespace zendavex.Tests
             Assert.Empty(new ApiClient("nurse", "enrol123").GetReferrals(15101));
             app.Run("tap fabMain", "tap fabEnroll", "menu action_refresh");
             Assert.DoesNotContain("Jane", app.WaitFor("facility_referrals_listView [ListView]"));
+            app.StopServer();
+            app.Run("menu action_refresh");
+            app.WaitFor("toast: \"Something went wrong! Please try again later.\"");
         }
 
         [Fact]

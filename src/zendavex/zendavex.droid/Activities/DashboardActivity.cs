@@ -67,6 +67,7 @@ namespace zendavex.droid.Activities
         private TextView mSummaryMaleDM;
         private bool screenButtonOpen;
         private bool enrollButtonOpen;
+        private bool _uploading;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -238,6 +239,9 @@ namespace zendavex.droid.Activities
         {
             if (InternetAvailable())
             {
+                //no second upload and no refresh shows the upload button until this one ends
+                _uploading = true;
+                mUpload.Visibility = ViewStates.Gone;
                 var t1 = new Thread(UploadClients);
                 t1.Start();
             }
@@ -259,6 +263,7 @@ namespace zendavex.droid.Activities
 
             UploadManager um = new UploadManager(_userName, _password);
             um.UploadAll();
+            _uploading = false;
 
             //Update the progress
             UpdateDashboard();
@@ -307,6 +312,8 @@ namespace zendavex.droid.Activities
             {
                 RunOnUiThread(() =>
                 {
+                    if (_uploading)
+                        return;
                     fabMain.Enabled = true;
                     mUploadProgressBar.Visibility = ViewStates.Invisible;
                     mUpload.Visibility = ViewStates.Visible;

@@ -67,6 +67,8 @@ namespace zendavex.droid.Activities
             //Trigger enroll processs only if enrollmaent date and file number are valid
             if (ValidateEnrollmentDate(mEnrollmentDate.Text) && ValidateFileNumber(mPatientFileNumber.Text))
             {
+                //a second tap must not save the enrollment again
+                mEnroll.Enabled = false;
                 //burn Thread to do requests to API
                 new Thread(Enroll).Start();
             }

@@ -104,14 +104,19 @@ namespace zendavex.droid.Activities
                 if(InternetAvailable())
                     ReferralManager.GetReferralsFromApi(_locationId, _userName, _password);
                 //Get Pending Referrals from DB
-                facilityReferrals = ReferralManager.GetPendingReferrals(_locationId);
-                //Push data to mobile UI
-                var listAdapter = new ReferralListViewAdapter(this, facilityReferrals);
-                RunOnUiThread(() => mFacilityReferralsListView.Adapter = listAdapter);
+                var referrals = ReferralManager.GetPendingReferrals(_locationId);
+                //Push data to mobile UI, with the list that a tap reads
+                var listAdapter = new ReferralListViewAdapter(this, referrals);
+                RunOnUiThread(() =>
+                {
+                    facilityReferrals = referrals;
+                    mFacilityReferralsListView.Adapter = listAdapter;
+                });
             }
             catch (Exception e)
             {
                 Log.Error("mpower GetPendingReferrals", e.Message);
+                RunOnUiThread(() => Toast.MakeText(this, "Something went wrong! Please try again later.", ToastLength.Long).Show());
             }
             finally
             {
@@ -128,14 +133,19 @@ namespace zendavex.droid.Activities
             try
             {
                 //Get Pending Referrals from DB
-                facilityReferrals = ReferralManager.GetPendingReferrals(_locationId);
-                //Push data to mobile UI
-                var listAdapter = new ReferralListViewAdapter(this, facilityReferrals);
-                RunOnUiThread(() => mFacilityReferralsListView.Adapter = listAdapter);
+                var referrals = ReferralManager.GetPendingReferrals(_locationId);
+                //Push data to mobile UI, with the list that a tap reads
+                var listAdapter = new ReferralListViewAdapter(this, referrals);
+                RunOnUiThread(() =>
+                {
+                    facilityReferrals = referrals;
+                    mFacilityReferralsListView.Adapter = listAdapter;
+                });
             }
             catch (Exception e)
             {
                 Log.Error("mpower GetPendingReferrals", e.Message);
+                RunOnUiThread(() => Toast.MakeText(this, "Something went wrong! Please try again later.", ToastLength.Long).Show());
             }
             finally
             {
