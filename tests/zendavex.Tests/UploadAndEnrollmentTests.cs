@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using Android.Runtime;
@@ -63,6 +64,8 @@ namespace zendavex.Tests
             app.Login("nurse", "enrol123", 1);
             app.Run("tap fabMain", "tap fabEnroll", "menu action_refresh");
             app.WaitFor("first_name_mini [TextView] \"Jane\"");
+            var apiPort = new Uri(app.Url).Port;
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == apiPort && c.State == TcpState.Established);
             app.Run("item facility_referrals_listView 0");
             var enroll = app.WaitFor("voucher_number_mini [TextView] \"V-001\"");
             Assert.Contains("client_enroll [TextView] \"Jane Wanjiru\"", enroll);

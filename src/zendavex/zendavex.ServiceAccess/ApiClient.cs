@@ -19,11 +19,13 @@ namespace zendavex.ServiceAccess
     {
         public const string DefaultUrl = "http://127.0.0.1:5080/";
         static readonly JsonSerializerOptions Json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        //one connection pool for all clients; each client only keeps its address and credentials
+        static readonly HttpMessageHandler Handler = new SocketsHttpHandler();
         readonly HttpClient _http;
 
         public ApiClient(string userName = null, string password = null)
         {
-            _http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ZENDAVEX_API_URL") ?? DefaultUrl) };
+            _http = new HttpClient(Handler, false) { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ZENDAVEX_API_URL") ?? DefaultUrl) };
             if (userName != null)
                 _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
         }
